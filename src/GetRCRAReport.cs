@@ -3,16 +3,10 @@ using System.Linq;
 using System.Data;
 using Node.Core.Biz.Interfaces.Task;
 using Node.Core.Biz.Manageable.Parameters;
-using Node.Core.Biz.Parameters;
 using Node.Core.Biz.Objects;
-using Node.Core.Handler.Task;
 using System.IO;
-using Node.Core.Exceptions;
-using Node.Core.Exceptions.Models;
-using Node.Core.Exceptions.Manageable;
 using Node.Core;
 using Node.Core2.Requestor;
-using Node.Lib.FileTransfer;
 using Node.Lib.Utility;
 using Node.RCRA;
 using System.Collections;
@@ -192,7 +186,7 @@ namespace Node.RCRA
                                         Attachment attachment = new Attachment(attachmentStream, feedbackFileName);
                                         attachments.Add(attachment);
                                     }
-                                    fileHandler.SendEmail(receivers, attachments);
+                                    fileHandler.SendEmail(new ArrayList(receivers), attachments);
                                 }
                                 else { logger.UpdateOperationLog(param.OpLogID, "Warning", "Fail to send status report email. No email receiver has been set up for this task.", "RCRA Service", false); }
                             }

@@ -10,13 +10,11 @@ using System.Xml.Linq;
 using System.Web.Services.Protocols;
 using System.Xml.Schema;
 using Node.Core.API;
-using Node.Core.Biz.Factories;
 using Node.Core.Biz.Interfaces.Task;
 using Node.Core.Biz.Manageable.Parameters;
 using Node.Core.Biz.Objects;
 using Node.Core.Document;
 using Node.Core.Util;
-using Node.Lib.AppSystem;
 using Node.Lib.Data;
 using Node.Lib.Utility;
 
@@ -197,6 +195,7 @@ namespace Node.RCRA
             }
             Url = Url + handlerId;
             HttpWebRequest request = WebRequest.Create(Url) as HttpWebRequest;
+            GetProxy(request);
             using (HttpWebResponse resp = request.GetResponse() as HttpWebResponse)
             {
                 StreamReader readstream = new StreamReader(resp.GetResponseStream());
