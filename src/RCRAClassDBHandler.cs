@@ -205,9 +205,8 @@ namespace Node.RCRA
                 if (dataSet != null && dataSet.Tables.Contains(logTableName))
                 {
                     DataRow dataRow = dataSet.Tables[logTableName].NewRow();
-                    // The sequence key here is the table name, while the two-argument overload
-                    // uses the column name "SYS_NODE_LOG_ID"; both look up SYS_IDENTITY_CODE by
-                    // CODE_TABLE.
+                    // The sequence key is the table name, as in the two-argument overload, so both
+                    // draw SYS_NODE_LOG_ID values from one SYS_IDENTITY_CODE row.
                     id = GetNextID(logTableName);
                     if (id >= 0)
                     {
@@ -264,7 +263,7 @@ namespace Node.RCRA
                 if (dataSet != null && dataSet.Tables.Contains(logTableName))
                 {
                     DataRow dataRow = dataSet.Tables[logTableName].NewRow();
-                    id = GetNextID("SYS_NODE_LOG_ID");
+                    id = GetNextID(logTableName);
                     if (id >= 0)
                     {
                         dataRow["SYS_NODE_LOG_ID"] = id;

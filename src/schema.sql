@@ -53,5 +53,4 @@ create table SYS_IDENTITY_CODE (
 
 insert into SYS_IDENTITY_CODE values
     (1, 'Node log', 'SYS_NODE_LOG', 0),
-    (2, 'Node log ID', 'SYS_NODE_LOG_ID', 0),
-    (3, 'Submission detail', 'EX_RCRA_SUB_DTL', 0);
+    (2, 'Submission detail', 'EX_RCRA_SUB_DTL', 0);

@@ -13,8 +13,12 @@ if [ -z "$(su postgres -c "psql -tAc \"select 1 from pg_database where datname =
     PGPASSWORD=rcra psql -q -h 127.0.0.1 -U rcra -d rcra -f "$here/../src/schema.sql" -f "$here/sample.sql"
 fi
 listening() { (exec 3<> "/dev/tcp/127.0.0.1/$1") 2> /dev/null; }
-listening 8631 || nohup python3 -m http.server 8631 --bind 127.0.0.1 --directory "$here/handlers" > /tmp/rcra/http.log 2>&1 &
-listening 8625 || nohup python3 -u -m smtpd -n -c DebuggingServer 127.0.0.1:8625 > /tmp/rcra/smtp.log 2>&1 &
+if ! listening 8631; then
+    nohup python3 -m http.server 8631 --bind 127.0.0.1 --directory "$here/handlers" > /tmp/rcra/http.log 2>&1 &
+fi
+if ! listening 8625; then
+    nohup python3 -u -m smtpd -n -c DebuggingServer 127.0.0.1:8625 > /tmp/rcra/smtp.log 2>&1 &
+fi
 for i in $(seq 50); do listening 8631 && listening 8625 && exit 0; sleep 0.2; done
 echo "services did not start" >&2
 exit 1
