@@ -56,7 +56,7 @@ namespace Node.Lib.Utility
         public string Body { get; set; }
 
         /// <summary>
-        /// System.Net.Mail attachments, or paths of files to attach.
+        /// System.Net.Mail attachments.
         /// </summary>
         public ArrayList Attachments { get; set; }
 
@@ -72,9 +72,9 @@ namespace Node.Lib.Utility
                 }
                 message.Subject = Subject;
                 message.Body = Body;
-                foreach (object attachment in Attachments)
+                foreach (Attachment attachment in Attachments)
                 {
-                    message.Attachments.Add(attachment as Attachment ?? new Attachment(attachment.ToString()));
+                    message.Attachments.Add(attachment);
                 }
                 if (!string.IsNullOrEmpty(UserName))
                 {
