@@ -7,7 +7,11 @@ set -e
 here=$(cd "$(dirname "$0")" && pwd)
 mkdir -p /tmp/rcra/node
 cd /
-pg_ctlcluster 15 main status > /dev/null || pg_ctlcluster 15 main start
+# Asks the server itself: a pid file left by a machine that was stopped can name a live process.
+if ! pg_isready -q -h 127.0.0.1; then
+    pg_ctlcluster 15 main start || true
+    for i in $(seq 50); do pg_isready -q -h 127.0.0.1 && break; sleep 0.2; done
+fi
 if [ -z "$(su postgres -c "psql -tAc \"select 1 from pg_database where datname = 'rcra'\"")" ]; then
     su postgres -c "psql -q -c \"create role rcra login password 'rcra'\" -c 'create database rcra owner rcra'"
     PGPASSWORD=rcra psql -q -h 127.0.0.1 -U rcra -d rcra -f "$here/../src/schema.sql" -f "$here/sample.sql"
