@@ -136,13 +136,16 @@ namespace Node.RCRA
                 string selectSql = "select * from SYS_NODE_LOG where SYS_NODE_LOG_ID = " + logNumber;
                 DataSet dataSet = new DataSet();
                 db.GetDataSet("Update_SYS_NODE_LOG", selectSql, dataSet);
+                if (dataSet.Tables["Update_SYS_NODE_LOG"].Rows.Count == 0)
+                {
+                    return false;
+                }
                 // Column 2 of the log row holds the transaction ID used to find the matching
-                // submission detail row; this runs before the table check below, so a missing log
-                // row throws here.
+                // submission detail row.
                 selectSql = "SELECT * FROM EX_RCRA_SUB_DTL WHERE EPA_TRANSITION_ID = '" + EscapeSql(dataSet.Tables["Update_SYS_NODE_LOG"].Rows[0][2].ToString()) + "'";
                 DataSet dataSet2 = new DataSet();
                 db.GetDataSet("EX_RCRA_SUB_DTL", selectSql, dataSet2);
-                if (dataSet != null && dataSet.Tables.Contains("Update_SYS_NODE_LOG"))
+                if (dataSet != null && dataSet.Tables.Contains("Update_SYS_NODE_LOG") && dataSet2.Tables["EX_RCRA_SUB_DTL"].Rows.Count > 0)
                 {
                     DataRow dataRow = dataSet.Tables["Update_SYS_NODE_LOG"].Rows[0];
                     DataRow dataRow2 = dataSet2.Tables["EX_RCRA_SUB_DTL"].Rows[0];
@@ -436,6 +439,10 @@ namespace Node.RCRA
             dRow["RCRA_FLAG"] = "1";
             // setting next valid sequence number to field SUB_DTL_ID
             int Nseq = GetNextID("EX_RCRA_SUB_DTL");
+            if (Nseq < 0)
+            {
+                return false;
+            }
             dRow["SUB_DTL_ID"] = Nseq;
 
             dataSet.Tables["EX_RCRA_SUB_DTL"].Rows.Add(dRow);

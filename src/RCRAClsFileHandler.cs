@@ -38,6 +38,7 @@ namespace Node.RCRA
             {
                 fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                 fs.Write(rptContent, 0, rptContent.Length);
+                fs.Close();
             }
             catch (Exception)
             {
@@ -45,11 +46,10 @@ namespace Node.RCRA
             }
             finally
             {
-                // The stream is flushed and closed even when the write failed, so the handle is
-                // never left open.
+                // Closes the stream when the write failed; a close that failed in the try has
+                // already released the handle, so this one has nothing left to flush.
                 if (fs != null)
                 {
-                    fs.Flush();
                     fs.Close();
                 }
             }

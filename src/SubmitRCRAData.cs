@@ -155,10 +155,11 @@ namespace Node.RCRA
                 }
             }
 
+            if (SuccessList.Count > 0)
             {
                     try
                     {
-                        // The zip is built and sent even when no record produced valid XML.
+                        // Nothing is zipped or sent when no record produced valid XML.
                         insertDoc.content = NodeXMLResult.GetZippedResult(maindoc.InnerXml, "", param.TransactionID);
 
                         string transactionString = SubReport(inputParameters[0], inputParameters[1], inputParameters[2], inputParameters[3], inputParameters[4], inputParameters[5], insertDoc, param);

@@ -39,6 +39,11 @@ namespace Node.RCRA.Tests
             DataRow detail = Store.Sql("select EPA_TRANSITION_ID, SUB_START_DATE, SUB_STATUS_CD from EX_RCRA_SUB_DTL").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { transactionID, new System.DateTime(2024, 1, 5, 9, 0, 0), "Pending" }, detail.ItemArray);
             Assert.Equal("1:" + transactionID + ",1:" + transactionID + ",0:", Flags());
+
+            Store.Sql("update SYS_IDENTITY_CODE set CUR_NUMBER = null where CODE_TABLE = @p0", "EX_RCRA_SUB_DTL");
+            Store.AddHandler(4, "VAD000000002");
+            Program.Run("RCRA Submit");
+            Assert.Equal(transactionID, Store.Sql("select EPA_TRANSITION_ID from EX_RCRA_SUB_DTL").Rows.Cast<DataRow>().Single()[0]);
         }
 
         [Fact]
