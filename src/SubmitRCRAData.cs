@@ -155,7 +155,7 @@ namespace Node.RCRA
                 }
             }
 
-            if (SuccessList.Count > 0)
+            if (!isFirst)
             {
                     try
                     {
