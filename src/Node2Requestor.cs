@@ -27,9 +27,9 @@ namespace Node.RCRA
             authenticate.credential = password;
             authenticate.authenticationMethod = "PASSWORD";
             authenticate.domain = domain;
-            AuthenticateResponse repsonse1 = requestor.Authenticate(authenticate);
+            AuthenticateResponse response = requestor.Authenticate(authenticate);
             //If user is authenticated, then get security token 
-            token = repsonse1.securityToken;
+            token = response.securityToken;
             return token;
         }
 
