@@ -142,9 +142,9 @@ namespace Node.RCRA
                         XmlNode secondroot = doc.SelectSingleNode("hdr:Document/hdr:Payload/RC:HazardousWasteHandlerSubmission/RC:FacilitySubmission", nsMgr);
                         // A new element is created in the main document because nodes from another
                         // XmlDocument cannot be appended directly.
-                        XmlNode author = maindoc.CreateElement("RC", "FacilitySubmission", "http://www.exchangenetwork.net/schema/RCRA/5");
-                        author.InnerXml = secondroot.InnerXml;
-                        maindoc.SelectSingleNode("hdr:Document/hdr:Payload/RC:HazardousWasteHandlerSubmission", nsMgr).AppendChild(author);
+                        XmlNode facilitySubmission = maindoc.CreateElement("RC", "FacilitySubmission", "http://www.exchangenetwork.net/schema/RCRA/5");
+                        facilitySubmission.InnerXml = secondroot.InnerXml;
+                        maindoc.SelectSingleNode("hdr:Document/hdr:Payload/RC:HazardousWasteHandlerSubmission", nsMgr).AppendChild(facilitySubmission);
                         SuccessList.Add(submissionID);
                     }
                 }
@@ -206,10 +206,10 @@ namespace Node.RCRA
             if (!responseFromServer.Trim().Equals(""))
             {
                 XElement doc = XElement.Parse(responseFromServer);
-                XNamespace ns38 = "http://www.exchangenetwork.net/schema/RCRA/5";
-                var q = from e in doc.Descendants(ns38 + "Handler")
-                        where e.Element(ns38 + "SourceTypeCode").Value == "N"    // To get the generators not the brokers.
-                        select e.Element(ns38 + "SourceRecordSequenceNumber");
+                XNamespace rcraNs = "http://www.exchangenetwork.net/schema/RCRA/5";
+                var q = from e in doc.Descendants(rcraNs + "Handler")
+                        where e.Element(rcraNs + "SourceTypeCode").Value == "N"    // To get the generators not the brokers.
+                        select e.Element(rcraNs + "SourceRecordSequenceNumber");
                 // Throws if no handler matches; the last match in document order is taken, and its
                 // sequence number plus one is returned, e.g. 3 gives "4". A non-numeric value
                 // gives an empty string.
