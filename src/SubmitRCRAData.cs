@@ -121,8 +121,7 @@ namespace Node.RCRA
                 hash.Add("CountyCode", CountyCode);
                 NodeXMLResult result = new NodeXMLResult(clientCode);
                 //generate xml
-                string xmlcontent = null;
-                xmlcontent = result.getXMLOutput(hash);
+                string xmlcontent = result.getXMLOutput(hash);
                 if (NodeXMLResult.isValidXMLContent(xmlcontent))
                 {
                     if (isFirst)
