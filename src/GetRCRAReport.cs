@@ -144,9 +144,9 @@ namespace Node.RCRA
                                     // several names match, the last one read wins.
                                     if (doc.documentName.Contains("RCRAStagingStatusReport"))
                                     {
-                                        MemoryStream ms1 = new MemoryStream(doc.documentContent.Value);
-                                        ms1.Position = 0;
-                                        StreamReader reader = new StreamReader(ms1);
+                                        MemoryStream reportStream = new MemoryStream(doc.documentContent.Value);
+                                        reportStream.Position = 0;
+                                        StreamReader reader = new StreamReader(reportStream);
                                         reportResult = reader.ReadToEnd();
                                     }
                                 }
