@@ -43,6 +43,7 @@ namespace Node.RCRA.Tests
             Store.Sql("update SYS_IDENTITY_CODE set CUR_NUMBER = null where CODE_TABLE = @p0", "EX_RCRA_SUB_DTL");
             Store.AddHandler(4, "VAD000000002");
             Program.Run("RCRA Submit");
+            Store.Sql("update SYS_IDENTITY_CODE set CUR_NUMBER = 1 where CODE_TABLE = @p0", "EX_RCRA_SUB_DTL");
             Assert.Equal(transactionID, Store.Sql("select EPA_TRANSITION_ID from EX_RCRA_SUB_DTL").Rows.Cast<DataRow>().Single()[0]);
         }
 
